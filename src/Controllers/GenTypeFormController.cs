@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.Mvc;
+using FennoRen.AspNetCore.Tools.DynamicGrid.Data;
+using FennoRen.AspNetCore.Tools.DynamicGrid.Models;
+
+namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers;
+
+/// <summary>
+/// Plain CRUD endpoints for GenTypeForm, taken unchanged from the base controller.
+/// </summary>
+[Route("api/v1/genTypeForm")]
+public class GenTypeFormController(AppDbContext context) : CrudControllerBase<GenTypeForm>(context)
+{
+    
+}

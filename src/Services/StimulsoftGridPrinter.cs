@@ -1,0 +1,829 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Extensions.Caching.Memory;
+using Stimulsoft.Base;
+using Stimulsoft.Base.Drawing;
+using Stimulsoft.Report;
+using Stimulsoft.Report.Components;
+using Stimulsoft.Report.Components.TextFormats;
+using Stimulsoft.Report.Dictionary;
+using Stimulsoft.Report.Export;
+using Stimulsoft.Report.Mvc;
+using Stimulsoft.Report.Web;
+using FennoRen.AspNetCore.Tools.DynamicGrid.Models;
+
+namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
+{
+    /// <summary>
+    /// Prints grids with Stimulsoft.
+    /// Loads the .mrt template and fills it with dynamic data.
+    /// </summary>
+    public static class StimulsoftGridPrinter
+    {
+        private const string LicenseResourceName = "FennoRen.AspNetCore.Tools.DynamicGrid.Resources.stimulSoft_license.key";
+        private const string TemplateResourceName = "FennoRen.AspNetCore.Tools.DynamicGrid.Resources.tempateReport.mrt";
+
+        // ──────────── Public API ────────────
+
+        public static StiNetCoreActionResult PrintDataGrid(
+            DataSourceResult dataSource,
+            GenFormPrint myEntityReport,
+            string reportTitle,
+            string titleReport2,
+            string reportTitleCompany,
+            string mandeh,
+            string mandehL,
+            DateTime reportDate,
+            string webRootPath)
+        {
+            var report = BuildReport(dataSource, myEntityReport, reportTitle, titleReport2, reportTitleCompany,
+                mandeh, mandehL, reportDate, webRootPath);
+            // Rendering must happen before the document is returned or exported; otherwise the
+            // output holds no data pages.
+            report.Render(false);
+            // The document is returned in the Mdc format, with this string passed as its password.
+            return StiNetCoreReportResponse.ResponseAsDocument(report, StiDocumentType.Mdc, "123456");
+        }
+
+        public static byte[] PrintDataGridAsPdf(
+            DataSourceResult dataSource,
+            GenFormPrint myEntityReport,
+            string reportTitle,
+            string titleReport2,
+            string reportTitleCompany,
+            string mandeh,
+            string mandehL,
+            DateTime reportDate,
+            string webRootPath)
+        {
+            var report = BuildReport(dataSource, myEntityReport, reportTitle, titleReport2, reportTitleCompany,
+                mandeh, mandehL, reportDate, webRootPath);
+            report.Render(false);
+
+            using var ms = new MemoryStream();
+            // Fonts are embedded so the Persian text renders correctly on machines that lack the
+            // report fonts.
+            report.ExportDocument(StiExportFormat.Pdf, ms, new StiPdfExportSettings { EmbeddedFonts = true });
+            return ms.ToArray();
+        }
+
+        public static byte[] PrintDataGridAsExcel(
+            DataSourceResult dataSource,
+            GenFormPrint myEntityReport,
+            string reportTitle,
+            string titleReport2,
+            string reportTitleCompany,
+            string mandeh,
+            string mandehL,
+            DateTime reportDate,
+            string webRootPath)
+        {
+            var report = BuildReport(dataSource, myEntityReport, reportTitle, titleReport2, reportTitleCompany,
+                mandeh, mandehL, reportDate, webRootPath);
+            report.Render(false);
+
+            using var ms = new MemoryStream();
+            report.ExportDocument(StiExportFormat.Excel2007, ms, new StiExcel2007ExportSettings());
+            return ms.ToArray();
+        }
+
+        /// <summary>
+        /// Exports the grid to Excel using the grid field metadata
+        /// </summary>
+        public static byte[] ExportGridAsExcel(
+            DataSourceResult dataSource,
+            List<GenFormGridField> metaData,
+            string webRootPath)
+        {
+            var report = BuildSimpleGridReport(dataSource, metaData, webRootPath);
+            report.Render(false);
+
+            using var ms = new MemoryStream();
+            report.ExportDocument(StiExportFormat.Excel2007, ms, new StiExcel2007ExportSettings());
+            return ms.ToArray();
+        }
+
+        /// <summary>
+        /// Exports the grid to PDF using the grid field metadata
+        /// </summary>
+        public static byte[] ExportGridAsPdf(
+            DataSourceResult dataSource,
+            List<GenFormGridField> metaData,
+            string webRootPath)
+        {
+            var report = BuildSimpleGridReport(dataSource, metaData, webRootPath);
+            report.Render(false);
+
+            using var ms = new MemoryStream();
+            report.ExportDocument(StiExportFormat.Pdf, ms, new StiPdfExportSettings { EmbeddedFonts = true });
+            return ms.ToArray();
+        }
+
+        /// <summary>
+        /// Builds a simple grid report with basic styling
+        /// </summary>
+        private static StiReport BuildSimpleGridReport(
+            DataSourceResult dataSource,
+            List<GenFormGridField> metaData,
+            string webRootPath)
+        {
+            LoadLicense(webRootPath);
+
+            var report = new StiReport();
+            report.ReportUnit = StiReportUnitType.Centimeters;
+            
+            // A new report always has one page, so index 0 is the target page.
+            var page = report.Pages.Items[0];
+            // Landscape by default
+            page.PageWidth = 29.7;
+            page.PageHeight = 21.0;
+            page.Orientation = Stimulsoft.Report.Components.StiPageOrientation.Landscape;
+            
+            var dataType = dataSource.GetType();
+            var fieldNameData = "dynamicType";
+
+            report.RegData("view" + fieldNameData, dataSource.Data);
+            report.Dictionary.Synchronize();
+            
+            // Header band
+            var headerBand = new StiHeaderBand();
+            headerBand.Height = 0.7f;
+            headerBand.Name = "HeaderBand";
+            page.Components.Add(headerBand);
+            
+            // Data band
+            var dataBand = new StiDataBand();
+            dataBand.DataSourceName = "view" + fieldNameData;
+            dataBand.Height = 0.6f;
+            dataBand.Name = "DataBand";
+            page.Components.Add(dataBand);
+            
+            // Filter visible fields and order by RowNumber
+            var visibleFields = metaData.Where(f => f.Visible).OrderBy(f => f.RowNumber).ToList();
+            if (visibleFields.Count == 0)
+            {
+                visibleFields = metaData.OrderBy(f => f.RowNumber).ToList();
+            }
+            
+            if (visibleFields.Count > 0)
+            {
+                // Columns share the page width evenly. For example, 4 fields on a 29.7 cm wide
+                // landscape page get about 7.4 cm each, placed left to right.
+                double colWidth = (page.Width) / visibleFields.Count;
+                double xPos = 0;
+                
+                foreach (var field in visibleFields)
+                {
+                    // Header text
+                    var headerText = new StiText(new RectangleD(xPos, 0, colWidth, headerBand.Height));
+                    // A null caption falls back to the field name.
+                    headerText.Text.Value = field.Caption ?? field.FieldName;
+                    headerText.Name = field.FieldName + "Head";
+                    headerText.HorAlignment = StiTextHorAlignment.Center;
+                    headerText.TextOptions.WordWrap = true;
+                    headerText.Border.Side = StiBorderSides.All;
+                    headerBand.Components.Add(headerText);
+                    
+                    // Data text
+                    var dataText = new StiText(new RectangleD(xPos, 0, colWidth, dataBand.Height));
+                    // FieldName must match a column of the registered data, or the cell will not
+                    // resolve to a value.
+                    dataText.Text.Value = "{view" + fieldNameData + "." + field.FieldName + "}";
+                    dataText.Name = field.FieldName;
+                    dataText.TextOptions.RightToLeft = field.RightToLeft;
+                    dataText.Border.Side = StiBorderSides.All;
+                    dataBand.Components.Add(dataText);
+                    
+                    xPos += colWidth;
+                }
+            }
+            
+            return report;
+        }
+
+        // ──────────── Core report builder ────────────
+
+        private static StiReport BuildReport(
+            DataSourceResult dataSource,
+            GenFormPrint myEntityReport,
+            string reportTitle,
+            string titleReport2,
+            string reportTitleCompany,
+            string mandeh,
+            string mandehL,
+            DateTime reportDate,
+            string webRootPath)
+        {
+            // The license is loaded before any report object is created, on every call.
+            LoadLicense(webRootPath);
+
+            var report = new StiReport();
+            LoadTemplate(report, webRootPath);
+
+            report.ScriptLanguage = StiReportLanguageType.CSharp;
+
+            // Register data
+            var dataType = dataSource.GetType();
+            var fieldNameData = "dynamicType";
+
+            // The data source name is "viewdynamicType". Every field expression below is built as
+            // {viewdynamicType.<key>} and must match this name exactly.
+            report.RegData("view" + fieldNameData, dataSource.Data);
+            // Synchronize builds dictionary columns from the registered data, so field expressions
+            // such as {viewdynamicType.<key>} resolve against the data's columns.
+            report.Dictionary.Synchronize();
+            var page = report.Pages.Items[0];
+
+            // Add header and detail bands
+            var headerBand = new StiHeaderBand();
+            headerBand.Height = 0.5;
+            headerBand.Name = "HeaderBand";
+            page.Components.Add(headerBand);
+
+            var detailBand = new StiDataBand();
+            detailBand.DataSourceName = "view" + fieldNameData;
+            detailBand.Height = 0.5;
+            detailBand.Name = "DataBand";
+
+            // Only the exact value "Line_Color" turns on alternating row shading. It relies on a
+            // style named "Odd" being defined in the template.
+            if (myEntityReport.RowSeparator == "Line_Color")
+            {
+                detailBand.OddStyle = "Odd";
+            }
+
+            page.Components.Add(detailBand);
+
+            // Set paper size
+            if (myEntityReport.PaperSize == "A4")
+            {
+                page.PageWidth = 21;
+                page.PageHeight = 29.7;
+            }
+            else if (myEntityReport.PaperSize == "A5")
+            {
+                page.PageWidth = 14.8;
+                page.PageHeight = 21;
+            }
+            else if (myEntityReport.PaperSize == "A3")
+            {
+                page.PageWidth = 42;
+                page.PageHeight = 29.7;
+            }
+
+            // Set paper direction
+            if (myEntityReport.PaperDirection == false)
+            {
+                page.Orientation = Stimulsoft.Report.Components.StiPageOrientation.Portrait;
+            }
+            else
+            {
+                page.Orientation = Stimulsoft.Report.Components.StiPageOrientation.Landscape;
+            }
+
+            // Signatures
+            if (myEntityReport.Signature == true)
+            {
+                ((StiText)report.GetComponents()["txtfirstSignature"]).Text = myEntityReport.FirstSignature;
+                ((StiText)report.GetComponents()["txttwoSignature"]).Text = myEntityReport.TwoSignature;
+                ((StiText)report.GetComponents()["txtthreeSignature"]).Text = myEntityReport.ThreeSignature;
+                ((StiText)report.GetComponents()["txtfourSignature"]).Text = myEntityReport.FourSignature;
+            }
+            else
+            {
+                ((StiText)report.GetComponents()["txtfirstSignature"]).Text = "";
+                ((StiText)report.GetComponents()["txttwoSignature"]).Text = "";
+                ((StiText)report.GetComponents()["txtthreeSignature"]).Text = "";
+                ((StiText)report.GetComponents()["txtfourSignature"]).Text = "";
+            }
+
+            // ISO
+            if (myEntityReport.Iso == true)
+            {
+                ((StiText)report.GetComponents()["txtformNo"]).Text = "شماره فرم: " + myEntityReport.FormNo;
+                ((StiText)report.GetComponents()["txtreviwDate"]).Text = "تاریخ بازنگری: " + myEntityReport.ReviwDate;
+                ((StiText)report.GetComponents()["txtreviwNo"]).Text = "شماره بازنگری: " + myEntityReport.ReviwNo;
+            }
+            else
+            {
+                ((StiText)report.GetComponents()["txtformNo"]).Text = "";
+                ((StiText)report.GetComponents()["txtreviwDate"]).Text = "";
+                ((StiText)report.GetComponents()["txtreviwNo"]).Text = "";
+            }
+
+            // Date
+            if (myEntityReport.PrintCreateDate == true)
+            {
+                ((StiText)report.GetComponents()["txtDate"]).Text = ToPersianDate(reportDate);
+            }
+            else
+            {
+                ((StiText)report.GetComponents()["txtDate"]).Text = "";
+                ((StiText)report.GetComponents()["Text1"]).Text = "";
+            }
+
+            // Title formatting + page-aware width
+            var txtTitle = (StiText)report.GetComponents()["txtTitle"];
+            // When both bold and italic are set, a bold-italic font is built here, but the italic
+            // check below then replaces it with a plain font. Any italic title therefore ends up
+            // in the regular style.
+            if (myEntityReport.FontBoldTitle == true && myEntityReport.FontItalicTitle == true)
+            {
+                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
+            }
+            else if (myEntityReport.FontBoldTitle == true)
+            {
+                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold);
+            }
+            else if (myEntityReport.FontItalicTitle == true)
+            {
+                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Italic);
+            }
+
+            // This runs after the chain above and overrides its result whenever italic is on.
+            if (myEntityReport.FontItalicTitle == true)
+            {
+                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle);
+            }
+
+            txtTitle.Text = reportTitle;
+
+            try
+            {
+                // Every lookup in this block is wrapped in an empty catch. A template without
+                // txtTitle2 (the cast of a missing component fails) simply skips the second title
+                // and its styling.
+                var txtTitle2 = (StiText)report.GetComponents()["txtTitle2"];
+                if (myEntityReport.FontBoldTitle == true && myEntityReport.FontItalicTitle == true)
+                {
+                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
+                }
+                else if (myEntityReport.FontBoldTitle == true)
+                {
+                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold);
+                }
+                else if (myEntityReport.FontItalicTitle == true)
+                {
+                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Italic);
+                }
+
+                if (myEntityReport.FontItalicTitle == true)
+                {
+                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle);
+                }
+
+                txtTitle2.Text = titleReport2;
+                // Fit Title2 to the page width
+                txtTitle2.Width = page.Width - 4;
+            }
+            catch { }
+
+            // Mandeh
+            try
+            {
+                ((StiText)report.GetComponents()["txtM1"]).Text = mandeh;
+                ((StiText)report.GetComponents()["txtM2"]).Text = mandehL;
+            }
+            catch { }
+
+            // Company
+            try
+            {
+                var txtTitleCompany = (StiText)report.GetComponents()["txtTitleCompany"];
+                txtTitleCompany.Text = reportTitleCompany;
+                // Unlike the titles, the company line spans the full paper width from the left
+                // edge, measured with PageWidth rather than the printable Width.
+                txtTitleCompany.Left = 0;
+                txtTitleCompany.Width = page.PageWidth;
+            }
+            catch { }
+
+            // Fit Title to the page width
+            txtTitle.Width = page.Width - 4;
+
+            // ──────── Build grid band ────────
+            double widthT = 0, postionLeft = 0, totalWidth = 0;
+            StiText txtHead = null, txtValue = null;
+            StiCheckBox checkBoxValue = null;
+            StiText txtAggregate = null;
+            StiFooterBand footerBand = null;
+            int i = 0;
+            bool footer = false;
+            int numberHeadColumn = myEntityReport.GenFormPrintDetails.Count;
+
+            var fontConverter = TypeDescriptor.GetConverter(typeof(Font));
+
+            // Detail rows are processed in collection order, and that order decides the
+            // right-to-left column order on the page.
+            foreach (var item in myEntityReport.GenFormPrintDetails)
+            {
+                if (item.Rprint == true)
+                {
+                    // Rwidth is in report units, which are the template's units, and it is
+                    // compared directly against page.Width.
+                    widthT = (double)item.Rwidth;
+                    totalWidth = totalWidth + widthT;
+                    postionLeft = page.Width - totalWidth;
+
+                    // Columns are placed right to left: each printed column's left edge is the
+                    // page width minus the running total of widths. For example, on a 19 cm wide
+                    // page with widths 3 and 4, the first column sits at left 16 and the second at
+                    // left 12.
+                    if (postionLeft <= 0)
+                    {
+                        // If the very first printed column already fills or overflows the page, no
+                        // columns are added at all and the header and detail bands stay empty.
+                        if (i == 0)
+                        {
+                            break;
+                        }
+                        else
+                        {
+                            // Once a column no longer fits, the previous column is stretched to
+                            // reach the left margin and the loop stops. The overflowing column and
+                            // every column after it are dropped from the printout.
+                            txtHead.Width = txtHead.Width + txtHead.Left;
+                            txtHead.Left = 0;
+
+                            if (item.ColumnCheckBox == true)
+                            {
+                                // When the overflowing column is a checkbox, the previous checkbox
+                                // control is stretched. If no checkbox was built yet, a detached
+                                // one is made here and widened, but it is never added to any band.
+                                checkBoxValue ??= new StiCheckBox(new RectangleD(postionLeft, 0, widthT, 0.5));
+                                checkBoxValue.Width = checkBoxValue.Width + checkBoxValue.Left;
+                                checkBoxValue.Left = 0;
+                                break;
+                            }
+                            else
+                            {
+                                // When the overflowing column is text, the previous value text is
+                                // stretched. If none exists, a new control is made here but never
+                                // added to any band.
+                                txtValue ??= new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                                txtValue.Width = txtValue.Width + txtValue.Left;
+                                txtValue.Left = 0;
+                                break;
+                            }
+                        }
+                    }
+
+                    // Only one footer band is created per report, on the first printed column with
+                    // an aggregate. Later aggregate columns reuse it.
+                    if (footer == false)
+                    {
+                        if (item.RaggregateFunction != "None")
+                        {
+                            footer = true;
+                            footerBand = new StiFooterBand();
+                            footerBand.Height = 0.5;
+                            footerBand.Name = "FooterBand";
+                            page.Components.Add(footerBand);
+                        }
+                    }
+
+                    // This compares against the count of all detail rows, including rows with
+                    // Rprint off, while i counts only printed columns. The widening to the left
+                    // margin therefore happens only when every detail row is printed.
+                    if (i == numberHeadColumn - 1)
+                    {
+                        // Adding postionLeft to the width makes the last column cover the leftover
+                        // gap, so the row reaches the left margin exactly.
+                        txtHead = new StiText(new RectangleD(0, 0, widthT + postionLeft, 0.5));
+                        if (item.ColumnCheckBox)
+                            checkBoxValue = new StiCheckBox(new RectangleD(0, 0, widthT + postionLeft, 0.5));
+                        else
+                            txtValue = new StiText(new RectangleD(0, 0, widthT + postionLeft, 0.5));
+                    }
+                    else
+                    {
+                        txtHead = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                        if (item.ColumnCheckBox)
+                            checkBoxValue = new StiCheckBox(new RectangleD(postionLeft, 0, widthT, 0.5));
+                        else
+                            txtValue = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                    }
+
+                    if (item.RaggregateFunction != "None")
+                    {
+                        // The aggregate text takes the column's own position and width, not the
+                        // widened last-column width, so it can be narrower than the column above
+                        // it.
+                        txtAggregate = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                    }
+
+                    if (!item.ColumnCheckBox)
+                    {
+                        // FontName is parsed by the Font type converter, so it must be in that
+                        // converter's string form. A value it cannot parse makes the conversion
+                        // throw and the whole report build fails.
+                        txtHead.Font = (Font)fontConverter.ConvertFromString(item.FontName);
+                        txtValue.Font = (Font)fontConverter.ConvertFromString(item.FontName);
+                        if (item.RaggregateFunction != "None")
+                        {
+                            txtAggregate.Font = (Font)fontConverter.ConvertFromString(item.FontName);
+                        }
+                    }
+
+                    txtHead.Text.Value = item.Rtitle;
+
+                    // The row-number column shows the report's line counter instead of a data
+                    // field. No aggregate is built for it, even though an aggregate text may
+                    // already have been created above.
+                    if (item.ColumnKey == "teyRadif")
+                    {
+                        txtValue.Text.Value = "{Line}";
+                    }
+                    else if (!item.ColumnCheckBox)
+                    {
+                        txtValue.Text.Value = "{view" + fieldNameData + "." + item.ColumnKey + "}";
+
+                        if (item.RaggregateFunction != "None")
+                        {
+                            if (item.RaggregateFunction == "Sum")
+                            {
+                                txtAggregate.Text.Value = "{Sum(view" + fieldNameData + "." + item.ColumnKey + ")}";
+                            }
+                            else if (item.RaggregateFunction == "Average")
+                            {
+                                txtAggregate.Text.Value = "{Avg(view" + fieldNameData + "." + item.ColumnKey + ")}";
+                            }
+                            else if (item.RaggregateFunction == "Count")
+                            {
+                                txtAggregate.Text.Value = "{Count(view" + fieldNameData + "." + item.ColumnKey + ")}";
+                            }
+                            else if (item.RaggregateFunction == "Max")
+                            {
+                                txtAggregate.Text.Value = "{Max(view" + fieldNameData + "." + item.ColumnKey + ")}";
+                            }
+                            else if (item.RaggregateFunction == "Min")
+                            {
+                                txtAggregate.Text.Value = "{Min(view" + fieldNameData + "." + item.ColumnKey + ")}";
+                            }
+
+                            txtAggregate.Name = item.ColumnKey + "Aggregate";
+                            txtAggregate.Border.Side = StiBorderSides.All;
+                            txtAggregate.TextOptions.RightToLeft = true;
+                            footerBand.Components.Add(txtAggregate);
+                        }
+                    }
+                    else
+                    {
+                        // Checkbox columns bind the checked state to the field and get no font,
+                        // alignment, number format or aggregate.
+                        checkBoxValue.Checked.Value = "{view" + fieldNameData + "." + item.ColumnKey + "}";
+                    }
+
+                    txtHead.Name = item.ColumnKey + "Head";
+                    txtHead.CanGrow = true;
+                    txtHead.CanShrink = true;
+                    txtHead.TextOptions.WordWrap = true;
+                    txtHead.GrowToHeight = true;
+                    txtHead.TextOptions.RightToLeft = true;
+                    txtHead.HorAlignment = StiTextHorAlignment.Center;
+                    txtHead.Border.Side = StiBorderSides.All;
+
+                    if (!item.ColumnCheckBox)
+                    {
+                        txtValue.Name = item.ColumnKey;
+                        txtValue.TextOptions.RightToLeft = true;
+                        txtValue.Border.Side = StiBorderSides.All;
+                        txtValue.CanGrow = true;
+                        txtValue.CanShrink = true;
+                        txtValue.TextOptions.WordWrap = true;
+                        txtValue.GrowToHeight = true;
+                    }
+                    else
+                    {
+                        checkBoxValue.Name = item.ColumnKey;
+                        checkBoxValue.Border.Side = StiBorderSides.Top;
+                        checkBoxValue.CanGrow = false;
+                        checkBoxValue.CanShrink = false;
+                        checkBoxValue.GrowToHeight = false;
+                    }
+
+                    // The configured horizontal alignment is mirrored ("Right" becomes Left,
+                    // "Left" becomes Right), because these texts are laid out right to left. The
+                    // header always stays centred.
+                    if (item.RalignmentH == "Right")
+                    {
+                        if (!item.ColumnCheckBox)
+                        {
+                            txtValue.HorAlignment = StiTextHorAlignment.Left;
+                            if (item.RaggregateFunction != "None")
+                            {
+                                txtAggregate.HorAlignment = StiTextHorAlignment.Left;
+                            }
+                        }
+                    }
+                    else if (item.RalignmentH == "Left")
+                    {
+                        if (!item.ColumnCheckBox)
+                        {
+                            txtValue.HorAlignment = StiTextHorAlignment.Right;
+                            if (item.RaggregateFunction != "None")
+                            {
+                                txtAggregate.HorAlignment = StiTextHorAlignment.Right;
+                            }
+                        }
+                    }
+                    else if (item.RalignmentH == "Center")
+                    {
+                        if (!item.ColumnCheckBox)
+                        {
+                            txtValue.HorAlignment = StiTextHorAlignment.Center;
+                            if (item.RaggregateFunction != "None")
+                            {
+                                txtAggregate.HorAlignment = StiTextHorAlignment.Center;
+                            }
+                        }
+                    }
+
+                    if (item.RalignmentV == "Top")
+                    {
+                        txtHead.VertAlignment = StiVertAlignment.Top;
+                        if (!item.ColumnCheckBox)
+                        {
+                            txtValue.VertAlignment = StiVertAlignment.Top;
+                            if (item.RaggregateFunction != "None")
+                            {
+                                txtAggregate.VertAlignment = StiVertAlignment.Top;
+                            }
+                        }
+                    }
+                    else if (item.RalignmentV == "Bottom")
+                    {
+                        txtHead.VertAlignment = StiVertAlignment.Bottom;
+                        if (!item.ColumnCheckBox)
+                        {
+                            txtValue.VertAlignment = StiVertAlignment.Bottom;
+                            if (item.RaggregateFunction != "None")
+                            {
+                                txtAggregate.VertAlignment = StiVertAlignment.Bottom;
+                            }
+                        }
+                    }
+                    else if (item.RalignmentV == "Center")
+                    {
+                        txtHead.VertAlignment = StiVertAlignment.Center;
+                        if (!item.ColumnCheckBox)
+                        {
+                            txtValue.VertAlignment = StiVertAlignment.Center;
+                            if (item.RaggregateFunction != "None")
+                            {
+                                txtAggregate.VertAlignment = StiVertAlignment.Center;
+                            }
+                        }
+                    }
+
+                    // Decimal places other than 0, 1 or 2 leave the template's default format.
+                    // Without thousand separators, 0 places also sets no format.
+                    if (!item.ColumnCheckBox)
+                    {
+                        if (item.RthousandSeparator == true)
+                        {
+                            if (item.RdecimalPlace == 0)
+                            {
+                                // Arguments are decimal digits 0 to 2, a "." decimal separator, a
+                                // "," group separator, groups of 3, and a flag that turns grouping
+                                // on. For example, 1234567 with 2 places shows as 1,234,567.00.
+                                txtValue.TextFormat = new StiNumberFormatService(0, ".", 0, ",", 3, true, false, " ");
+                                if (item.RaggregateFunction != "None")
+                                {
+                                    txtAggregate.TextFormat = new StiNumberFormatService(0, ".", 0, ",", 3, true, false, " ");
+                                }
+                            }
+                            else if (item.RdecimalPlace == 1)
+                            {
+                                txtValue.TextFormat = new StiNumberFormatService(0, ".", 1, ",", 3, true, false, " ");
+                                if (item.RaggregateFunction != "None")
+                                {
+                                    txtAggregate.TextFormat = new StiNumberFormatService(0, ".", 1, ",", 3, true, false, " ");
+                                }
+                            }
+                            else if (item.RdecimalPlace == 2)
+                            {
+                                txtValue.TextFormat = new StiNumberFormatService(0, ".", 2, ",", 3, true, false, " ");
+                                if (item.RaggregateFunction != "None")
+                                {
+                                    txtAggregate.TextFormat = new StiNumberFormatService(0, ".", 2, ",", 3, true, false, " ");
+                                }
+                            }
+                        }
+                        else
+                        {
+                            if (item.RdecimalPlace == 1)
+                            {
+                                txtValue.TextFormat = new StiNumberFormatService(0, ".", 1, ",", 3, false, false, " ");
+                                if (item.RaggregateFunction != "None")
+                                {
+                                    txtAggregate.TextFormat = new StiNumberFormatService(0, ".", 1, ",", 3, false, false, " ");
+                                }
+                            }
+                            else if (item.RdecimalPlace == 2)
+                            {
+                                txtValue.TextFormat = new StiNumberFormatService(0, ".", 2, ",", 3, false, false, " ");
+                                if (item.RaggregateFunction != "None")
+                                {
+                                    txtAggregate.TextFormat = new StiNumberFormatService(0, ".", 2, ",", 3, false, false, " ");
+                                }
+                            }
+                        }
+                    }
+
+                    // Add header text
+                    headerBand.Components.Add(txtHead);
+
+                    // Duplicates handling
+                    if (!item.ColumnCheckBox)
+                    {
+                        // Merge joins identical adjacent values into one cell, and Hide blanks the
+                        // repeats. Any other value, including null, keeps every value.
+                        if (item.Duplicates == "Merge")
+                        {
+                            txtValue.ProcessingDuplicates = StiProcessingDuplicatesType.Merge;
+                        }
+                        else if (item.Duplicates == "Hide")
+                        {
+                            txtValue.ProcessingDuplicates = StiProcessingDuplicatesType.Hide;
+                        }
+                        else
+                        {
+                            txtValue.ProcessingDuplicates = StiProcessingDuplicatesType.None;
+                        }
+                    }
+
+                    if (!item.ColumnCheckBox)
+                    {
+                        detailBand.Components.Add(txtValue);
+                    }
+                    else
+                    {
+                        detailBand.Components.Add(checkBoxValue);
+                    }
+
+                    i++;
+                }
+            }
+
+            return report;
+        }
+
+        // ──────────── Helpers ────────────
+
+        private static string ToPersianDate(DateTime date)
+        {
+            // The result is the Persian calendar date as year/month/day with two-digit month and
+            // day. For example, 21 March 2024 becomes 1403/01/01.
+            var pc = new System.Globalization.PersianCalendar();
+            int y = pc.GetYear(date);
+            int m = pc.GetMonth(date);
+            int d = pc.GetDayOfMonth(date);
+            return $"{y}/{m:00}/{d:00}";
+        }
+
+        private static void LoadLicense(string webRootPath)
+        {
+            // A license file in the web root takes precedence. Without a web root, or when the
+            // file is missing, the license embedded in the assembly is used.
+            var filePath = string.IsNullOrEmpty(webRootPath) ? null : Path.Combine(webRootPath, "stimulSoft_license.key");
+            if (filePath != null && File.Exists(filePath))
+            {
+                StiLicense.LoadFromFile(filePath);
+                return;
+            }
+
+            // Fallback: embedded library resource
+            StiLicense.LoadFromAssembly(
+                typeof(StimulsoftGridPrinter).Assembly,
+                LicenseResourceName);
+        }
+
+        private static void LoadTemplate(StiReport report, string webRootPath)
+        {
+            // Priority 1: configured webRoot file (operator override)
+            var filePath = string.IsNullOrEmpty(webRootPath) ? null : Path.Combine(webRootPath, "Reports", "tempateReport.mrt");
+            // A template in the web root's Reports folder overrides the embedded one. Only the
+            // embedded fallback throws when it is absent.
+            if (filePath != null && File.Exists(filePath))
+            {
+                report.Load(filePath);
+                return;
+            }
+
+            // Priority 2: embedded library resource
+            var assembly = typeof(StimulsoftGridPrinter).Assembly;
+            using var stream = assembly.GetManifestResourceStream(TemplateResourceName)
+                ?? throw new InvalidOperationException(
+                    $"Embedded resource '{TemplateResourceName}' not found.");
+
+            report.Load(stream);
+        }
+    }
+}
