@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Common;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Data;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Dtos;
-using FennoRen.AspNetCore.Tools.DynamicGrid.Dtos.GenFormGridFields;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Dtos.GenFormPrints;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Models;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Services;
@@ -19,10 +18,10 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
     /// Serves print layouts for forms. Each layout owns a list of per-column detail rows.
     /// </summary>
     [Route("api/v1/genFormPrint")]
-    public class GenFormPrintController : CrudControllerBase<GenFormPrint>
+    public class GenFormPrintController(AppDbContext context) : CrudControllerBase<GenFormPrint>(context)
     {
         #region Fields
-        private AppDbContext dd;
+        private AppDbContext dd = context;
         #endregion
 
         #region Methods
@@ -67,13 +66,13 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
         {
             // پیدا کردن درست شماره فرم در صورت اشتباه بودن ورودی
             var grid = await dd.GenFormGrids.FirstOrDefaultAsync(p => p.PkfFormGrid == dto.FkfForm);
-            // A missing grid, or a grid with no form, gives 400 and nothing is saved.
-            if (grid is null || grid.FkfForm is null)
+            // A missing grid gives 400 and nothing is saved.
+            if (grid is null)
             {
                 // اگر گرید پیدا نشد، نباید ادامه بدهیم
                 return BadRequest();
             }
-            dto.FkfForm = grid.FkfForm.Value; // تعیین دقیق شماره فرم از روی جدول گرید
+            dto.FkfForm = grid.FkfForm; // تعیین دقیق شماره فرم از روی جدول گرید
 
             var entity = new GenFormPrint
             {
