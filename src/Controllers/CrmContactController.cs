@@ -15,14 +15,14 @@ public class CrmContactController : DynamicGridControllerBase
     }
 
     [HttpGet("api/v1/GetV2")]
-    private async Task<IActionResult> GetV2([FromQuery] GenFormGridFieldMetaDataDto genFormGridFieldMetaDataDto)
+    public async Task<IActionResult> GetV2([FromQuery] GenFormGridFieldMetaDataDto genFormGridFieldMetaDataDto)
     {
         var response = await DynamicGridV2<CRMAllContactForDynamicGridV2Dto>(genFormGridFieldMetaDataDto);
         return Ok(response);
     }
 
     [HttpGet("api/v1/GetTicketsV2")]
-    private async Task<IActionResult> GetTicketsV2([FromQuery] GenFormGridFieldMetaDataDto genFormGridFieldMetaDataDto)
+    public async Task<IActionResult> GetTicketsV2([FromQuery] GenFormGridFieldMetaDataDto genFormGridFieldMetaDataDto)
     {
         var response = await DynamicGridV2<CrmTicketReportDto>(genFormGridFieldMetaDataDto);
         return Ok(response);

@@ -274,9 +274,9 @@ public class DynamicGridService : IDynamicGridService
     {
         var existing = await _context.GenForms
             .AsNoTracking()
-            .FirstOrDefaultAsync(f => f.FormName == request.formName &&
-                                      f.FkfSystem == request.fkfSystem &&
-                                      f.FkftypeForm == request.fkfTypeForm);
+            .FirstOrDefaultAsync(f => f.FormName == (request.formName ?? "") &&
+                                      f.FkfSystem == (request.fkfSystem ?? 0) &&
+                                      f.FkftypeForm == (request.fkfTypeForm ?? 0));
         if (existing != null) return existing.PkfForm;
 
         var newForm = new GenForm
@@ -294,7 +294,7 @@ public class DynamicGridService : IDynamicGridService
     {
         var existing = await _context.GenFormGrids
             .AsNoTracking()
-            .FirstOrDefaultAsync(g => g.FkfForm == pkfForm && g.GridName == gridName);
+            .FirstOrDefaultAsync(g => g.FkfForm == pkfForm && g.GridName == (gridName ?? ""));
         if (existing != null) return existing.PkfFormGrid;
 
         var newGrid = new GenFormGrid
