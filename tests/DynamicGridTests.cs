@@ -48,11 +48,13 @@ public class DynamicGridTests(HostFixture host)
              {"Field":"PKFContact","Type":11,"Value":[1200,1300]},{"Field":"PKFContact","Type":12,"Value":[1200,1300]},
              {"Field":"Tels","Type":15,"Value":null}]
             """);
-        var search = Uri.EscapeDataString("""{"@SearchStr":"[PKFContact] > 1200"}""");
+        var search = Uri.EscapeDataString("""{"@SearchStr":[{"Field":"PKFContact","Type":7,"Value":1200}]}""");
+        var sql = Uri.EscapeDataString("""{"@SearchStr":"[PKFContact] > 1200"}""");
 
         var grid = await GridAsync("GetV2", "filtered-contacts", $"formFilters={filters}&objParams={search}");
 
         Assert.Equal(["Reza Karimi"], Column(grid, "fullName"));
+        await Assert.ThrowsAnyAsync<Exception>(() => GridAsync("GetV2", "sql-contacts", $"objParams={sql}"));
     }
 
     [Fact]
@@ -82,7 +84,7 @@ public class DynamicGridTests(HostFixture host)
     {
         await host.SeedAsync(HostFixture.Contacts[..2]);
         var (system, _, _) = await host.CreateFormAsync("cache-system");
-        var url = $"api/v1/crmContact/api/v1/GetV2?formName=cached&gridName=main&fkfSystem={system}";
+        var url = $"api/v1/crmContact/api/v1/GetV2?formName=cached&fkfSystem={system}";
         async Task<int> Total(string query) => (int)(await host.GetAsync($"{url}&{query}"))["data"]["gridData"]["total"];
 
         Assert.Equal(2, await Total("tabId=1"));
@@ -125,6 +127,8 @@ public class DynamicGridTests(HostFixture host)
     [InlineData("""{"Field":"Id","Type":13,"Value":[1,3]}""", "[Id] NOT IN( 1,3) ")]
     [InlineData("""{"Field":"Id","Type":12,"Value":[1,3]}""", "[Id] BETWEEN 1 AND 3")]
     [InlineData("""{"Field":"Code","Type":12,"Value":["a","c"]}""", "[Code] BETWEEN 'a' AND 'c'")]
+    [InlineData("""{"Field":"Rate","Type":12,"Value":[0.5,2]}""", "[Rate] BETWEEN 0.5 AND 2")]
+    [InlineData("""{"Field":"Added","Type":12,"Value":["2026-01-01T00:00:00",null]}""", "[Added] >= '2026-01-01T00:00:00.000'")]
     [InlineData("""{"Field":"Id","Type":12,"Value":[2,null]}""", "[Id] >= 2")]
     [InlineData("""{"Field":"Code","Type":12,"Value":[null,"c"]}""", "[Code] <= 'c'")]
     [InlineData("""{"Field":"Id","Type":12,"Value":[1]}""", "")]
@@ -142,7 +146,7 @@ public class DynamicGridTests(HostFixture host)
     [Fact]
     public void Filter_clauses_are_joined_by_AND_and_unknown_operations_throw()
     {
-        var request = new GenFormGridFieldMetaDataDto { formFilters = """[{"Field":"A","Type":14},{"Field":"B","Type":15}]""" };
+        var request = new GenFormGridFieldMetaDataDto { formFilters = """[{"Field":"A","Type":14},{"Field":"Id","Type":12,"Value":[1]},{"Field":"B","Type":15}]""" };
         var service = new FilterService();
 
         Assert.Equal("[A] IS NULL  AND [B] IS NOT NULL ", service.BuildFilterClause(request.formFiltersList));

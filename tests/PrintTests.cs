@@ -78,7 +78,7 @@ public class PrintTests(HostFixture host)
         var layout = await host.SendAsync(HttpMethod.Post, "api/v1/genFormPrint/CreateWithDetails", new
         {
             fkfForm = grid, reportTitle = "Contacts", reportName = "contacts", paperSize = "A4", paperDirection = false,
-            fontNameTitle = "Tahoma", fontSizeTitle = 14, fontBoldTitle = true, signature = true, firstSignature = "Manager",
+            fontNameTitle = "Tahoma", fontSizeTitle = 14, fontBoldTitle = true, fontItalicTitle = true, signature = true, firstSignature = "Manager",
             iso = true, formNo = "F-12", printCreateDate = true,
             genFormPrintDetails = new[]
             {
@@ -94,7 +94,7 @@ public class PrintTests(HostFixture host)
         var today = DateTime.Now;
         Assert.Contains("TRIAL", document);
         Assert.Equal(["Contacts"], Cells(document, "txtTitle"));
-        Assert.Contains("font=Tahoma 14pt Bold", Cell(document, "txtTitle"));
+        Assert.Contains("font=Tahoma 14pt Bold Italic", Cell(document, "txtTitle"));
         Assert.Equal(["Manager"], Cells(document, "txtfirstSignature"));
         Assert.Equal(["شماره فرم: F-12"], Cells(document, "txtformNo"));
         Assert.Equal([$"{persian.GetYear(today)}/{persian.GetMonth(today):00}/{persian.GetDayOfMonth(today):00}"], Cells(document, "txtDate"));
@@ -173,7 +173,7 @@ public class PrintTests(HostFixture host)
         Assert.StartsWith("NameHead [left=16, top=3, width=3,", Cell(all, "NameHead"));
         Assert.StartsWith("AmountHead [left=0, top=3, width=16,", Cell(all, "AmountHead"));
         Assert.StartsWith("Amount [left=0, top=3.5, width=16,", Cell(all, "Amount"));
-        Assert.StartsWith("AmountHead [left=12, top=3, width=4,", Cell(hidden, "AmountHead"));
+        Assert.StartsWith("AmountHead [left=0, top=3, width=16,", Cell(hidden, "AmountHead"));
         Assert.Empty(Cells(hidden, "ActiveHead"));
     }
 

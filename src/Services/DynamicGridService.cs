@@ -7,6 +7,7 @@ using FennoRen.AspNetCore.Tools.DynamicGrid.Enums;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Models;
 using System.Data;
 using System.Reflection;
+using Newtonsoft.Json;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
@@ -396,8 +397,11 @@ public class DynamicGridService : IDynamicGridService
             ? _filterService.BuildFilterClause(formFilters)
             : null;
 
-        // Merge: JS SearchStr (from objParamsString) takes precedence, form filters appended
-        string? jsSearchStr = request.GetObjParamsItem("@SearchStr")?.ToString();
+        // Merge: JS SearchStr (from objParamsString, filters in the formFilters form) takes precedence, form filters appended
+        string? jsFilters = request.GetObjParamsItem("@SearchStr")?.ToString();
+        string? jsSearchStr = string.IsNullOrEmpty(jsFilters)
+            ? null
+            : _filterService.BuildFilterClause(JsonConvert.DeserializeObject<List<Filters>>(jsFilters) ?? []);
         string merged = string.IsNullOrEmpty(windowFilter)
             ? string.IsNullOrEmpty(jsSearchStr) ? "1=1" : jsSearchStr
             : string.IsNullOrEmpty(jsSearchStr)

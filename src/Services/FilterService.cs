@@ -42,7 +42,8 @@ public class FilterService : IFilterService
                 _ => throw new NotSupportedException($"عملگر فیلتر پشتیبانی نمی‌شود: {filter.Type}")
             };
 
-            clauses.Add(clause);
+            if (clause != "")
+                clauses.Add(clause);
         }
 
         return string.Join(" AND ", clauses);
@@ -87,19 +88,19 @@ public class FilterService : IFilterService
 
         // عدد
         if (first != null && second != null &&
-            (first is long || first is int) &&
-            (second is long || second is int))
+            (first is long || first is int || first is double) &&
+            (second is long || second is int || second is double))
         {
-            var num1 = Convert.ToInt32(first);
-            var num2 = Convert.ToInt32(second);
+            var num1 = FormatValue(first);
+            var num2 = FormatValue(second);
 
             return $"{field} BETWEEN {num1} AND {num2}";
         }
 
-        // رشته
-        if (first is string s1 && second is string s2)
+        // رشته یا تاریخ
+        if (first is string or DateTime && second is string or DateTime)
         {
-            return $"{field} BETWEEN '{Escape(s1)}' AND '{Escape(s2)}'";
+            return $"{field} BETWEEN {FormatValue(first)} AND {FormatValue(second)}";
         }
 
         // فقط از مقدار اول
@@ -107,12 +108,12 @@ public class FilterService : IFilterService
         {
             if (first is long || first is int)
             {
-                int id = Convert.ToInt32(first);
+                long id = Convert.ToInt64(first);
                 return $"{field} >= {id}";
             }
-            else if (first is string str)
+            else if (first is string or DateTime)
             {
-                return $"{field} >= '{Escape(str)}'";
+                return $"{field} >= {FormatValue(first)}";
             }
         }
 
@@ -121,12 +122,12 @@ public class FilterService : IFilterService
         {
             if (second is long || second is int)
             {
-                int id = Convert.ToInt32(second);
+                long id = Convert.ToInt64(second);
                 return $"{field} <= {id}";
             }
-            else if (second is string str)
+            else if (second is string or DateTime)
             {
-                return $"{field} <= '{Escape(str)}'";
+                return $"{field} <= {FormatValue(second)}";
             }
         }
 

@@ -273,8 +273,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             }
             else if (myEntityReport.PaperSize == "A3")
             {
-                page.PageWidth = 42;
-                page.PageHeight = 29.7;
+                page.PageWidth = 29.7;
+                page.PageHeight = 42;
             }
 
             // Set paper direction
@@ -330,9 +330,6 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
             // Title formatting + page-aware width
             var txtTitle = (StiText)report.GetComponents()["txtTitle"];
-            // When both bold and italic are set, a bold-italic font is built here, but the italic
-            // check below then replaces it with a plain font. Any italic title therefore ends up
-            // in the regular style.
             if (myEntityReport.FontBoldTitle == true && myEntityReport.FontItalicTitle == true)
             {
                 txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
@@ -346,8 +343,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                 txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Italic);
             }
 
-            // This runs after the chain above and overrides its result whenever italic is on.
-            if (myEntityReport.FontItalicTitle == true)
+            // A title that is neither bold nor italic takes the layout's font in the regular style.
+            if (myEntityReport.FontBoldTitle == false && myEntityReport.FontItalicTitle == false && myEntityReport.FontSizeTitle != null)
             {
                 txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle);
             }
@@ -373,7 +370,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                     txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Italic);
                 }
 
-                if (myEntityReport.FontItalicTitle == true)
+                if (myEntityReport.FontBoldTitle == false && myEntityReport.FontItalicTitle == false && myEntityReport.FontSizeTitle != null)
                 {
                     txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle);
                 }
@@ -414,8 +411,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             StiText txtAggregate = null;
             StiFooterBand footerBand = null;
             int i = 0;
-            bool footer = false;
-            int numberHeadColumn = myEntityReport.GenFormPrintDetails.Count;
+            bool footer = false, lastCheckBox = false;
+            int numberHeadColumn = myEntityReport.GenFormPrintDetails.Count(d => d.Rprint == true);
 
             var fontConverter = TypeDescriptor.GetConverter(typeof(Font));
 
@@ -451,11 +448,10 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                             txtHead.Width = txtHead.Width + txtHead.Left;
                             txtHead.Left = 0;
 
-                            if (item.ColumnCheckBox == true)
+                            if (lastCheckBox)
                             {
-                                // When the overflowing column is a checkbox, the previous checkbox
-                                // control is stretched. If no checkbox was built yet, a detached
-                                // one is made here and widened, but it is never added to any band.
+                                // When the previous column is a checkbox, its checkbox control is
+                                // stretched.
                                 checkBoxValue ??= new StiCheckBox(new RectangleD(postionLeft, 0, widthT, 0.5));
                                 checkBoxValue.Width = checkBoxValue.Width + checkBoxValue.Left;
                                 checkBoxValue.Left = 0;
@@ -463,9 +459,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                             }
                             else
                             {
-                                // When the overflowing column is text, the previous value text is
-                                // stretched. If none exists, a new control is made here but never
-                                // added to any band.
+                                // When the previous column is text, its value text is stretched.
                                 txtValue ??= new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
                                 txtValue.Width = txtValue.Width + txtValue.Left;
                                 txtValue.Left = 0;
@@ -488,9 +482,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                         }
                     }
 
-                    // This compares against the count of all detail rows, including rows with
-                    // Rprint off, while i counts only printed columns. The widening to the left
-                    // margin therefore happens only when every detail row is printed.
+                    // numberHeadColumn and i both count printed columns only, so the last printed
+                    // column is widened to the left margin.
                     if (i == numberHeadColumn - 1)
                     {
                         // Adding postionLeft to the width makes the last column cover the leftover
@@ -510,12 +503,13 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                             txtValue = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
                     }
 
+                    lastCheckBox = item.ColumnCheckBox;
+
                     if (item.RaggregateFunction != "None")
                     {
-                        // The aggregate text takes the column's own position and width, not the
-                        // widened last-column width, so it can be narrower than the column above
-                        // it.
-                        txtAggregate = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                        // The aggregate text takes the header's position and width, so it lines up
+                        // with a widened last column too.
+                        txtAggregate = new StiText(new RectangleD(txtHead.Left, 0, txtHead.Width, 0.5));
                     }
 
                     if (!item.ColumnCheckBox)
