@@ -452,7 +452,6 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                             {
                                 // When the previous column is a checkbox, its checkbox control is
                                 // stretched.
-                                checkBoxValue ??= new StiCheckBox(new RectangleD(postionLeft, 0, widthT, 0.5));
                                 checkBoxValue.Width = checkBoxValue.Width + checkBoxValue.Left;
                                 checkBoxValue.Left = 0;
                                 break;
@@ -460,7 +459,6 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                             else
                             {
                                 // When the previous column is text, its value text is stretched.
-                                txtValue ??= new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
                                 txtValue.Width = txtValue.Width + txtValue.Left;
                                 txtValue.Left = 0;
                                 break;
