@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using Microsoft.Extensions.Caching.Memory;
 using Stimulsoft.Base;
 using Stimulsoft.Base.Drawing;
 using Stimulsoft.Report;
 using Stimulsoft.Report.Components;
 using Stimulsoft.Report.Components.TextFormats;
-using Stimulsoft.Report.Dictionary;
 using Stimulsoft.Report.Export;
 using Stimulsoft.Report.Mvc;
 using Stimulsoft.Report.Web;
@@ -33,7 +29,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
         public static StiNetCoreActionResult PrintDataGrid(
             DataSourceResult dataSource,
-            GenFormPrint myEntityReport,
+            GenFormPrint genFormPrint,
             string reportTitle,
             string titleReport2,
             string reportTitleCompany,
@@ -42,7 +38,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             DateTime reportDate,
             string webRootPath)
         {
-            var report = BuildReport(dataSource, myEntityReport, reportTitle, titleReport2, reportTitleCompany,
+            var report = BuildReport(dataSource, genFormPrint, reportTitle, titleReport2, reportTitleCompany,
                 mandeh, mandehL, reportDate, webRootPath);
             // Rendering must happen before the document is returned or exported; otherwise the
             // output holds no data pages.
@@ -53,7 +49,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
         public static byte[] PrintDataGridAsPdf(
             DataSourceResult dataSource,
-            GenFormPrint myEntityReport,
+            GenFormPrint genFormPrint,
             string reportTitle,
             string titleReport2,
             string reportTitleCompany,
@@ -62,7 +58,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             DateTime reportDate,
             string webRootPath)
         {
-            var report = BuildReport(dataSource, myEntityReport, reportTitle, titleReport2, reportTitleCompany,
+            var report = BuildReport(dataSource, genFormPrint, reportTitle, titleReport2, reportTitleCompany,
                 mandeh, mandehL, reportDate, webRootPath);
             report.Render(false);
 
@@ -75,7 +71,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
         public static byte[] PrintDataGridAsExcel(
             DataSourceResult dataSource,
-            GenFormPrint myEntityReport,
+            GenFormPrint genFormPrint,
             string reportTitle,
             string titleReport2,
             string reportTitleCompany,
@@ -84,7 +80,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             DateTime reportDate,
             string webRootPath)
         {
-            var report = BuildReport(dataSource, myEntityReport, reportTitle, titleReport2, reportTitleCompany,
+            var report = BuildReport(dataSource, genFormPrint, reportTitle, titleReport2, reportTitleCompany,
                 mandeh, mandehL, reportDate, webRootPath);
             report.Render(false);
 
@@ -143,9 +139,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             // Landscape by default
             page.PageWidth = 29.7;
             page.PageHeight = 21.0;
-            page.Orientation = Stimulsoft.Report.Components.StiPageOrientation.Landscape;
+            page.Orientation = StiPageOrientation.Landscape;
             
-            var dataType = dataSource.GetType();
             var fieldNameData = "dynamicType";
 
             report.RegData("view" + fieldNameData, dataSource.Data);
@@ -175,7 +170,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             {
                 // Columns share the page width evenly. For example, 4 fields on a 29.7 cm wide
                 // landscape page get about 7.4 cm each, placed left to right.
-                double colWidth = (page.Width) / visibleFields.Count;
+                double colWidth = page.Width / visibleFields.Count;
                 double xPos = 0;
                 
                 foreach (var field in visibleFields)
@@ -211,7 +206,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
         private static StiReport BuildReport(
             DataSourceResult dataSource,
-            GenFormPrint myEntityReport,
+            GenFormPrint genFormPrint,
             string reportTitle,
             string titleReport2,
             string reportTitleCompany,
@@ -229,7 +224,6 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             report.ScriptLanguage = StiReportLanguageType.CSharp;
 
             // Register data
-            var dataType = dataSource.GetType();
             var fieldNameData = "dynamicType";
 
             // The data source name is "viewdynamicType". Every field expression below is built as
@@ -253,7 +247,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
             // Only the exact value "Line_Color" turns on alternating row shading. It relies on a
             // style named "Odd" being defined in the template.
-            if (myEntityReport.RowSeparator == "Line_Color")
+            if (genFormPrint.RowSeparator == "Line_Color")
             {
                 detailBand.OddStyle = "Odd";
             }
@@ -261,39 +255,39 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             page.Components.Add(detailBand);
 
             // Set paper size
-            if (myEntityReport.PaperSize == "A4")
+            if (genFormPrint.PaperSize == "A4")
             {
                 page.PageWidth = 21;
                 page.PageHeight = 29.7;
             }
-            else if (myEntityReport.PaperSize == "A5")
+            else if (genFormPrint.PaperSize == "A5")
             {
                 page.PageWidth = 14.8;
                 page.PageHeight = 21;
             }
-            else if (myEntityReport.PaperSize == "A3")
+            else if (genFormPrint.PaperSize == "A3")
             {
                 page.PageWidth = 29.7;
                 page.PageHeight = 42;
             }
 
             // Set paper direction
-            if (myEntityReport.PaperDirection == false)
+            if (genFormPrint.PaperDirection == false)
             {
-                page.Orientation = Stimulsoft.Report.Components.StiPageOrientation.Portrait;
+                page.Orientation = StiPageOrientation.Portrait;
             }
             else
             {
-                page.Orientation = Stimulsoft.Report.Components.StiPageOrientation.Landscape;
+                page.Orientation = StiPageOrientation.Landscape;
             }
 
             // Signatures
-            if (myEntityReport.Signature == true)
+            if (genFormPrint.Signature == true)
             {
-                ((StiText)report.GetComponents()["txtfirstSignature"]).Text = myEntityReport.FirstSignature;
-                ((StiText)report.GetComponents()["txttwoSignature"]).Text = myEntityReport.TwoSignature;
-                ((StiText)report.GetComponents()["txtthreeSignature"]).Text = myEntityReport.ThreeSignature;
-                ((StiText)report.GetComponents()["txtfourSignature"]).Text = myEntityReport.FourSignature;
+                ((StiText)report.GetComponents()["txtfirstSignature"]).Text = genFormPrint.FirstSignature;
+                ((StiText)report.GetComponents()["txttwoSignature"]).Text = genFormPrint.TwoSignature;
+                ((StiText)report.GetComponents()["txtthreeSignature"]).Text = genFormPrint.ThreeSignature;
+                ((StiText)report.GetComponents()["txtfourSignature"]).Text = genFormPrint.FourSignature;
             }
             else
             {
@@ -304,11 +298,11 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             }
 
             // ISO
-            if (myEntityReport.Iso == true)
+            if (genFormPrint.Iso == true)
             {
-                ((StiText)report.GetComponents()["txtformNo"]).Text = "شماره فرم: " + myEntityReport.FormNo;
-                ((StiText)report.GetComponents()["txtreviwDate"]).Text = "تاریخ بازنگری: " + myEntityReport.ReviwDate;
-                ((StiText)report.GetComponents()["txtreviwNo"]).Text = "شماره بازنگری: " + myEntityReport.ReviwNo;
+                ((StiText)report.GetComponents()["txtformNo"]).Text = "شماره فرم: " + genFormPrint.FormNo;
+                ((StiText)report.GetComponents()["txtreviwDate"]).Text = "تاریخ بازنگری: " + genFormPrint.ReviwDate;
+                ((StiText)report.GetComponents()["txtreviwNo"]).Text = "شماره بازنگری: " + genFormPrint.ReviwNo;
             }
             else
             {
@@ -318,7 +312,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             }
 
             // Date
-            if (myEntityReport.PrintCreateDate == true)
+            if (genFormPrint.PrintCreateDate == true)
             {
                 ((StiText)report.GetComponents()["txtDate"]).Text = ToPersianDate(reportDate);
             }
@@ -330,23 +324,23 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
 
             // Title formatting + page-aware width
             var txtTitle = (StiText)report.GetComponents()["txtTitle"];
-            if (myEntityReport.FontBoldTitle == true && myEntityReport.FontItalicTitle == true)
+            if (genFormPrint.FontBoldTitle == true && genFormPrint.FontItalicTitle == true)
             {
-                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
+                txtTitle.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
             }
-            else if (myEntityReport.FontBoldTitle == true)
+            else if (genFormPrint.FontBoldTitle == true)
             {
-                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold);
+                txtTitle.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle, FontStyle.Bold);
             }
-            else if (myEntityReport.FontItalicTitle == true)
+            else if (genFormPrint.FontItalicTitle == true)
             {
-                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Italic);
+                txtTitle.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle, FontStyle.Italic);
             }
 
             // A title that is neither bold nor italic takes the layout's font in the regular style.
-            if (myEntityReport.FontBoldTitle == false && myEntityReport.FontItalicTitle == false && myEntityReport.FontSizeTitle != null)
+            if (genFormPrint.FontBoldTitle == false && genFormPrint.FontItalicTitle == false && genFormPrint.FontSizeTitle != null)
             {
-                txtTitle.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle);
+                txtTitle.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle);
             }
 
             txtTitle.Text = reportTitle;
@@ -357,22 +351,22 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                 // txtTitle2 (the cast of a missing component fails) simply skips the second title
                 // and its styling.
                 var txtTitle2 = (StiText)report.GetComponents()["txtTitle2"];
-                if (myEntityReport.FontBoldTitle == true && myEntityReport.FontItalicTitle == true)
+                if (genFormPrint.FontBoldTitle == true && genFormPrint.FontItalicTitle == true)
                 {
-                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
+                    txtTitle2.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle, FontStyle.Bold | FontStyle.Italic);
                 }
-                else if (myEntityReport.FontBoldTitle == true)
+                else if (genFormPrint.FontBoldTitle == true)
                 {
-                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Bold);
+                    txtTitle2.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle, FontStyle.Bold);
                 }
-                else if (myEntityReport.FontItalicTitle == true)
+                else if (genFormPrint.FontItalicTitle == true)
                 {
-                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle, FontStyle.Italic);
+                    txtTitle2.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle, FontStyle.Italic);
                 }
 
-                if (myEntityReport.FontBoldTitle == false && myEntityReport.FontItalicTitle == false && myEntityReport.FontSizeTitle != null)
+                if (genFormPrint.FontBoldTitle == false && genFormPrint.FontItalicTitle == false && genFormPrint.FontSizeTitle != null)
                 {
-                    txtTitle2.Font = new Font(myEntityReport.FontNameTitle, (float)myEntityReport.FontSizeTitle);
+                    txtTitle2.Font = new Font(genFormPrint.FontNameTitle, (float)genFormPrint.FontSizeTitle);
                 }
 
                 txtTitle2.Text = titleReport2;
@@ -405,34 +399,34 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
             txtTitle.Width = page.Width - 4;
 
             // ──────── Build grid band ────────
-            double widthT = 0, postionLeft = 0, totalWidth = 0;
+            double columnWidth = 0, positionLeft = 0, totalWidth = 0;
             StiText txtHead = null, txtValue = null;
             StiCheckBox checkBoxValue = null;
             StiText txtAggregate = null;
             StiFooterBand footerBand = null;
             int i = 0;
             bool footer = false, lastCheckBox = false;
-            int numberHeadColumn = myEntityReport.GenFormPrintDetails.Count(d => d.Rprint == true);
+            int numberHeadColumn = genFormPrint.GenFormPrintDetails.Count(d => d.Rprint == true);
 
             var fontConverter = TypeDescriptor.GetConverter(typeof(Font));
 
             // Detail rows are processed in collection order, and that order decides the
             // right-to-left column order on the page.
-            foreach (var item in myEntityReport.GenFormPrintDetails)
+            foreach (var item in genFormPrint.GenFormPrintDetails)
             {
                 if (item.Rprint == true)
                 {
                     // Rwidth is in report units, which are the template's units, and it is
                     // compared directly against page.Width.
-                    widthT = (double)item.Rwidth;
-                    totalWidth = totalWidth + widthT;
-                    postionLeft = page.Width - totalWidth;
+                    columnWidth = (double)item.Rwidth;
+                    totalWidth = totalWidth + columnWidth;
+                    positionLeft = page.Width - totalWidth;
 
                     // Columns are placed right to left: each printed column's left edge is the
                     // page width minus the running total of widths. For example, on a 19 cm wide
                     // page with widths 3 and 4, the first column sits at left 16 and the second at
                     // left 12.
-                    if (postionLeft <= 0)
+                    if (positionLeft <= 0)
                     {
                         // If the very first printed column already fills or overflows the page, no
                         // columns are added at all and the header and detail bands stay empty.
@@ -484,21 +478,21 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Services
                     // column is widened to the left margin.
                     if (i == numberHeadColumn - 1)
                     {
-                        // Adding postionLeft to the width makes the last column cover the leftover
+                        // Adding positionLeft to the width makes the last column cover the leftover
                         // gap, so the row reaches the left margin exactly.
-                        txtHead = new StiText(new RectangleD(0, 0, widthT + postionLeft, 0.5));
+                        txtHead = new StiText(new RectangleD(0, 0, columnWidth + positionLeft, 0.5));
                         if (item.ColumnCheckBox)
-                            checkBoxValue = new StiCheckBox(new RectangleD(0, 0, widthT + postionLeft, 0.5));
+                            checkBoxValue = new StiCheckBox(new RectangleD(0, 0, columnWidth + positionLeft, 0.5));
                         else
-                            txtValue = new StiText(new RectangleD(0, 0, widthT + postionLeft, 0.5));
+                            txtValue = new StiText(new RectangleD(0, 0, columnWidth + positionLeft, 0.5));
                     }
                     else
                     {
-                        txtHead = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                        txtHead = new StiText(new RectangleD(positionLeft, 0, columnWidth, 0.5));
                         if (item.ColumnCheckBox)
-                            checkBoxValue = new StiCheckBox(new RectangleD(postionLeft, 0, widthT, 0.5));
+                            checkBoxValue = new StiCheckBox(new RectangleD(positionLeft, 0, columnWidth, 0.5));
                         else
-                            txtValue = new StiText(new RectangleD(postionLeft, 0, widthT, 0.5));
+                            txtValue = new StiText(new RectangleD(positionLeft, 0, columnWidth, 0.5));
                     }
 
                     lastCheckBox = item.ColumnCheckBox;
