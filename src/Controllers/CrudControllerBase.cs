@@ -80,9 +80,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
 
         private object? GetKeyValue(TEntity entity)
         {
-            var keyName = Context.Model.FindEntityType(typeof(TEntity))!.FindPrimaryKey()!.Properties[0].PropertyInfo!
+            return Context.Model.FindEntityType(typeof(TEntity))!.FindPrimaryKey()!.Properties[0].PropertyInfo!
                 .GetValue(entity);
-            return keyName;
         }
     }
 }

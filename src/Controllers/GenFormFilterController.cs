@@ -6,15 +6,13 @@ using FennoRen.AspNetCore.Tools.DynamicGrid.Services;
 namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
 {
     [ApiController]
-    public class GenFormFilterController(IDynamicGridService _dynamicGridService) : ControllerBase
+    public class GenFormFilterController(IDynamicGridService gridService) : ControllerBase
     {
-        private IDynamicGridService _gridService = _dynamicGridService;
-
         [AllowAnonymous]
         [HttpGet("/api/v1/GenFormFilter")]
         public async Task<IActionResult> Get(int fkfForm, CancellationToken cancellationToken)
         {
-            var res = await _gridService.GetAllGenFormFilters(fkfForm, cancellationToken);
+            var res = await gridService.GetAllGenFormFilters(fkfForm, cancellationToken);
 
             var apiResult = new DynamicGridResponse<IEnumerable<Models.GenFormFilter>>(res);
             return Ok(apiResult);
@@ -25,7 +23,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
         public async Task<IActionResult> GetByFormName(string formName, int fkfSystem,
             CancellationToken cancellationToken)
         {
-            var res = await _gridService.GetFormFilterByFormName(formName, fkfSystem, cancellationToken);
+            var res = await gridService.GetFormFilterByFormName(formName, fkfSystem, cancellationToken);
             var apiResult = new DynamicGridResponse<IEnumerable<Models.GenFormFilter>>(res);
             return Ok(apiResult);
         }

@@ -77,7 +77,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
         }
 
         private async Task<ActionResult<DynamicGridResponse<bool>>> SaveAsync(List<GenFormGridFieldCreateDto>? items,
-            Int32? userId)
+            int? userId)
         {
             if (items == null) return BadRequest();
 

@@ -20,10 +20,6 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
     [Route("api/v1/genFormPrint")]
     public class GenFormPrintController(AppDbContext context) : CrudControllerBase<GenFormPrint>(context)
     {
-        #region Fields
-        private AppDbContext dd = context;
-        #endregion
-
         #region Methods
         /// <summary>
         /// Loads the layout together with its detail rows, so one call returns the full column
@@ -32,12 +28,12 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
         [HttpGet("{id:int}")]
         public override async Task<ActionResult<GenFormPrint>> GetById(int id)
         {
-            var q = await Context.GenFormPrints
+            var genFormPrint = await Context.GenFormPrints
                 .AsNoTracking()
                 .Include(p => p.GenFormPrintDetails)
                 .FirstOrDefaultAsync(p => p.PkfFormPrint == id);
 
-            return q == null ? NotFound() : Ok(new DynamicGridResponse<GenFormPrint>(q));
+            return genFormPrint == null ? NotFound() : Ok(new DynamicGridResponse<GenFormPrint>(genFormPrint));
         }
 
         /// <summary>
@@ -47,13 +43,12 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
         [HttpGet("GetByFormId")]
         public async Task<ActionResult<List<GenFormPrint>>> GetByFormId(int formId)
         {
-            var genFormGrid = await dd.GenFormGrids.FirstOrDefaultAsync(p => p.PkfFormGrid == formId);
+            var genFormGrid = await Context.GenFormGrids.FirstOrDefaultAsync(p => p.PkfFormGrid == formId);
             var fkfForm = genFormGrid?.FkfForm;
             // Reads without tracking because the list is only returned, never changed.
-            List<GenFormPrint> f = await Context.GenFormPrints.AsNoTracking().Where(p => p.FkfForm == fkfForm)
+            List<GenFormPrint> genFormPrints = await Context.GenFormPrints.AsNoTracking().Where(p => p.FkfForm == fkfForm)
                 .ToListAsync();
-            var r = new DynamicGridResponse<List<GenFormPrint>>(f);
-            return Ok(r);
+            return Ok(new DynamicGridResponse<List<GenFormPrint>>(genFormPrints));
         }
 
         /// <summary>
@@ -65,7 +60,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid.Controllers
             GenFormPrintCreateDto dto)
         {
             // پیدا کردن درست شماره فرم در صورت اشتباه بودن ورودی
-            var grid = await dd.GenFormGrids.FirstOrDefaultAsync(p => p.PkfFormGrid == dto.FkfForm);
+            var grid = await Context.GenFormGrids.FirstOrDefaultAsync(p => p.PkfFormGrid == dto.FkfForm);
             // A missing grid gives 400 and nothing is saved.
             if (grid is null)
             {
