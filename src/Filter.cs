@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -26,7 +28,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
         /// Every value occurrence uses a positional placeholder (<c>@0</c>,
         /// <c>@1</c>, ...).
         /// </summary>
-        public (string Expression, List<object> Values) ToDynamicLinq(System.Type entityType)
+        public (string Expression, List<object> Values) ToDynamicLinq(Type entityType)
         {
             var values = new List<object>();
             var expression = Build(this, entityType, values);
@@ -37,14 +39,14 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
         internal static bool IsValidMemberPath(string field)
             => !string.IsNullOrWhiteSpace(field) && MemberPathPattern.IsMatch(field);
 
-        private static string Build(Filter filter, System.Type entityType, List<object> values)
+        private static string Build(Filter filter, Type entityType, List<object> values)
         {
             // A node with child filters is a composite; its own Field, Operator and Value are
             // ignored.
             if (filter.Filters != null && filter.Filters.Any())
             {
                 // Any Logic other than "or", including null, combines the children with AND.
-                var logic = string.Equals(filter.Logic, "or", System.StringComparison.OrdinalIgnoreCase) ? " OR " : " AND ";
+                var logic = string.Equals(filter.Logic, "or", StringComparison.OrdinalIgnoreCase) ? " OR " : " AND ";
                 // Values fills in child order because string.Join enumerates this sequence exactly
                 // once, left to right.
                 var parts = filter.Filters.Select(f => $"({Build(f, entityType, values)})");
@@ -121,7 +123,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
         /// property. If the property is unknown or the conversion fails, the raw
         /// value is returned unchanged.
         /// </summary>
-        private static object ConvertValue(string field, object rawValue, System.Type entityType)
+        private static object ConvertValue(string field, object rawValue, Type entityType)
         {
             if (rawValue == null) return null;
 
@@ -129,17 +131,17 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
             // GetProperty with a dotted path returns null, so nested paths keep the raw value.
             if (prop == null) return rawValue; // not a real column – let the expression handle it
 
-            var targetType = System.Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+            var targetType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
 
             try
             {
                 if (targetType.IsEnum)
-                    return System.Enum.ToObject(targetType, System.Convert.ToInt64(rawValue));
+                    return Enum.ToObject(targetType, Convert.ToInt64(rawValue));
 
-                if (targetType == typeof(System.Guid))
-                    return System.Guid.Parse(rawValue.ToString());
+                if (targetType == typeof(Guid))
+                    return Guid.Parse(rawValue.ToString());
 
-                return System.Convert.ChangeType(rawValue, targetType, System.Globalization.CultureInfo.InvariantCulture);
+                return Convert.ChangeType(rawValue, targetType, CultureInfo.InvariantCulture);
             }
             catch
             {

@@ -40,7 +40,6 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
             // memory.
             var aggregateResults = ComputeAggregates(queryable, aggregates);
 
-            // === 1) BUILD effective SORT FIELD LIST ===
             var groupList = group?.ToList();
             var sortList = sort?.ToList() ?? new List<Sort>();
 
@@ -54,10 +53,8 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
                     .Concat(effectiveSort);
             }
 
-            // === 2) APPLY SORTING ONCE ===
             queryable = ApplySort(queryable, effectiveSort);
 
-            // === 3) RESULT ===
             var result = new DataSourceResult { Total = total, Aggregates = aggregateResults };
 
             // Grouped results are never paged; every filtered row is loaded and grouped.
@@ -97,12 +94,12 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
         {
             // Entries with invalid field names are dropped silently instead of reaching the
             // dynamic OrderBy text.
-            var sortors = sort?.Where(s => !string.IsNullOrWhiteSpace(s.Field) && Filter.IsValidMemberPath(s.Field)).ToList();
+            var sorts = sort?.Where(s => !string.IsNullOrWhiteSpace(s.Field) && Filter.IsValidMemberPath(s.Field)).ToList();
 
-            if (sortors == null || !sortors.Any())
+            if (sorts == null || !sorts.Any())
                 return queryable;
 
-            var expression = string.Join(",", sortors.Select(s => s.ToExpression()));
+            var expression = string.Join(",", sorts.Select(s => s.ToExpression()));
 
             // A single OrderBy over the combined list; stacking OrderBy calls would let the last
             // one override the others.
@@ -173,7 +170,7 @@ namespace FennoRen.AspNetCore.Tools.DynamicGrid
             var numbers = Numbers(items, property).ToList();
 
             // Unlike Min and Max, an all-null set averages to 0 instead of being dropped.
-            return numbers.Count > 0 ? numbers.Average() : (object)0d;
+            return numbers.Count > 0 ? numbers.Average() : 0d;
         }
 
         private static object Min<T>(IEnumerable<T> items, PropertyInfo property)

@@ -1,11 +1,11 @@
 namespace FennoRen.AspNetCore.Tools.DynamicGrid.Attributes
 {
     /// <summary>
-    /// Flags a property through a boolean Type value.
+    /// Flags whether a property is the row's key.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
-    public class PkfAttribute(bool type) : Attribute
+    public class PkfAttribute(bool isPkf) : Attribute
     {
-        public bool Type { get; set; } = type;
+        public bool IsPkf { get; set; } = isPkf;
     }
 }

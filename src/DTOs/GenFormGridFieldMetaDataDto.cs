@@ -40,7 +40,7 @@ public class GenFormGridFieldMetaDataDto
     /// Defaults to true, the opposite of the request DTO.
     /// </summary>
     public bool? readFromCache { get; set; } = true;
-    private System.Collections.Generic.Dictionary<string, object?>? _objParamsDic;
+    private Dictionary<string, object?>? _objParamsDic;
 
     [JsonIgnore]
     [BindNever]

@@ -34,7 +34,7 @@ public class DynamicGridService : IDynamicGridService
     public async Task<DynamicGridResponse<GenFormGridFieldResponse>> DynamicGridV2Async<T>(GenFormGridFieldMetaDataDto request, int currentUserId, int accYear)where T : class
     {
         var spAttribute = typeof(T).GetCustomAttribute<SpNameAttribute>();
-        string spName = (spAttribute?.Name) ?? "";
+        string spName = spAttribute?.Name ?? "";
         if (string.IsNullOrEmpty(spName)) return new DynamicGridResponse<GenFormGridFieldResponse>("SpNameAttribute is null or empty.");
 
         var (metaData, gridData) = await LoadGridDataAsync<T>(request, currentUserId, accYear, spName);
@@ -49,7 +49,7 @@ public class DynamicGridService : IDynamicGridService
         string webRootPath) where T : class
     {
         var spAttribute = typeof(T).GetCustomAttribute<SpNameAttribute>();
-        var spName = (spAttribute?.Name) ?? "";
+        var spName = spAttribute?.Name ?? "";
         if (string.IsNullOrEmpty(spName)) throw new InvalidOperationException("SpNameAttribute is null or empty.");
 
         var (metaData, gridData) = await LoadGridDataAsync<T>(request, currentUserId, accYear, spName);
@@ -64,7 +64,7 @@ public class DynamicGridService : IDynamicGridService
         string webRootPath) where T : class
     {
         var spAttribute = typeof(T).GetCustomAttribute<SpNameAttribute>();
-        var spName = (spAttribute?.Name) ?? "";
+        var spName = spAttribute?.Name ?? "";
         if (string.IsNullOrEmpty(spName)) throw new InvalidOperationException("SpNameAttribute is null or empty.");
 
         var (metaData, gridData) = await LoadGridDataAsync<T>(request, currentUserId, accYear, spName);
@@ -182,7 +182,7 @@ public class DynamicGridService : IDynamicGridService
         int accYear) where T : class
     {
         var spAttribute = typeof(T).GetCustomAttribute<SpNameAttribute>();
-        var spName = (spAttribute?.Name) ?? "";
+        var spName = spAttribute?.Name ?? "";
         var gridRequest = request.ToGridFieldMetaDataDto();
 
         var (metaData, gridData) = await LoadGridDataAsync<T>(gridRequest, currentUserId, accYear, spName);
@@ -349,7 +349,7 @@ public class DynamicGridService : IDynamicGridService
                     Style = item.Style,
                     Mandatory = item.Mandatory,
                     IsPkf = item.IsPkf,
-                    AggType = item.AggType.HasValue ? (byte?)(byte)item.AggType.Value : null,
+                    AggType = (byte?)item.AggType,
                     UserId = userId,
                     IsColorable = item.IsColorable,
                     IsFixed = item.IsFixed,
@@ -372,7 +372,7 @@ public class DynamicGridService : IDynamicGridService
                 existing.Style = item.Style;
                 existing.Mandatory = item.Mandatory;
                 existing.IsPkf = item.IsPkf;
-                existing.AggType = item.AggType.HasValue ? (byte?)(byte)item.AggType.Value : null;
+                existing.AggType = (byte?)item.AggType;
                 existing.IsColorable = item.IsColorable;
                 existing.IsFixed = item.IsFixed;
                 existing.EditType = item.EditType;
@@ -434,9 +434,7 @@ public class DynamicGridService : IDynamicGridService
                 gridRequest.Aggregate = aggregates;
         }
 
-        var result = spData.AsQueryable().ToDataSourceResult(gridRequest);
-
-        return result;
+        return spData.AsQueryable().ToDataSourceResult(gridRequest);
     }
 
     private async Task<List<T>> GetSpDataAsync<T>(string spName, GenFormGridFieldMetaDataDto request, int userId) where T : class

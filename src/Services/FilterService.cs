@@ -108,8 +108,8 @@ public class FilterService : IFilterService
         {
             if (first is long || first is int)
             {
-                long id = Convert.ToInt64(first);
-                return $"{field} >= {id}";
+                long from = Convert.ToInt64(first);
+                return $"{field} >= {from}";
             }
             else if (first is string or DateTime)
             {
@@ -122,8 +122,8 @@ public class FilterService : IFilterService
         {
             if (second is long || second is int)
             {
-                long id = Convert.ToInt64(second);
-                return $"{field} <= {id}";
+                long to = Convert.ToInt64(second);
+                return $"{field} <= {to}";
             }
             else if (second is string or DateTime)
             {

@@ -1,3 +1,4 @@
+using FennoRen.AspNetCore.Tools.DynamicGrid.Attributes;
 using FennoRen.AspNetCore.Tools.DynamicGrid.Dtos;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
@@ -14,10 +15,10 @@ public static class GenFormGridFieldFactory
         return properties.Select(p =>
         {
             var display = p.GetCustomAttribute<DisplayAttribute>();
-            var visibleAttr = p.GetCustomAttribute<FennoRen.AspNetCore.Tools.DynamicGrid.Attributes.VisibleAttribute>();
-            var pkfAttr = p.GetCustomAttribute<FennoRen.AspNetCore.Tools.DynamicGrid.Attributes.PkfAttribute>();
+            var visibleAttr = p.GetCustomAttribute<VisibleAttribute>();
+            var pkfAttr = p.GetCustomAttribute<PkfAttribute>();
             var formatAttr = p.GetCustomAttribute<DisplayFormatAttribute>();
-            var aggAttr = p.GetCustomAttribute<FennoRen.AspNetCore.Tools.DynamicGrid.Attributes.AggregationAttribute>();
+            var aggAttr = p.GetCustomAttribute<AggregationAttribute>();
 
             return new GenFormGridFieldCreateDto
             {
@@ -34,7 +35,7 @@ public static class GenFormGridFieldFactory
                 RowNumber = rowNumber++,
                 Style = null,
                 Mandatory = true,
-                IsPkf = pkfAttr?.Type ?? false,
+                IsPkf = pkfAttr?.IsPkf ?? false,
                 AggType = aggAttr?.Type,
                 IsColorable = false,
                 IsFixed = false,

@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using Microsoft.OpenApi.Models;
-using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace FennoRen.AspNetCore.Tools.DynamicGrid.Swagger
 {
