@@ -106,12 +106,7 @@ public class FilterService : IFilterService
         // فقط از مقدار اول
         if (first != null && second == null)
         {
-            if (first is long || first is int)
-            {
-                long from = Convert.ToInt64(first);
-                return $"{field} >= {from}";
-            }
-            else if (first is string or DateTime)
+            if (first is long or int or string or DateTime)
             {
                 return $"{field} >= {FormatValue(first)}";
             }
@@ -120,12 +115,7 @@ public class FilterService : IFilterService
         // فقط از مقدار دوم
         if (first == null && second != null)
         {
-            if (second is long || second is int)
-            {
-                long to = Convert.ToInt64(second);
-                return $"{field} <= {to}";
-            }
-            else if (second is string or DateTime)
+            if (second is long or int or string or DateTime)
             {
                 return $"{field} <= {FormatValue(second)}";
             }
